@@ -1,0 +1,11 @@
+namespace SylaNix.Services.Cache.Types
+{
+    /// <summary>
+    /// CacheName names the MemoryCache instance that CacheSvc creates.
+    /// </summary>
+    public class Const
+    {
+        public const string CacheName = "VxCache";
+        public const string RespondVxSdkCacheKey = "RespondVxSdkCacheKey";
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace TelveRix.Services.PipeServer.Types
+{
+    internal class SetSettingsEventArgs : EventArgs
+    {
+        public SetSettingsEventArgs() : base()
+        {
+        }
+    }
+}

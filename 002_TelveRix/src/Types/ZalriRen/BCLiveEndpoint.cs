@@ -1,0 +1,7 @@
+namespace TelveRix.Types.ZalriRen
+{
+    public class BCLiveEndpoint
+    {
+        public string endpoint { get; set; }
+    }
+}
