@@ -1,7 +1,7 @@
 #region
 
 using SylaNix.Services.Rtsp;
-using SylaNix.Services.VxSdk.Types.Primitives;
+using static SylaNix.Services.VxSdk.Types.Primitives;
 using SylaNix.Extensions;
 using CommonServiceLocator;
 using CPPCli;
@@ -26,7 +26,7 @@ namespace SylaNix.Services.VxSdk.Types
 		public int SeqId { get; }
 		public string Id => _dataSource.Id;
 		public string Name => _dataSource.Name;
-		public States State => _dataSource.State;
+		public States State => (States)_dataSource.State;
 		public bool IsCommissioned => _dataSource.HostDevice.IsCommissioned;
 
 		public VxCamera(DataSource dataSource, int seqId)

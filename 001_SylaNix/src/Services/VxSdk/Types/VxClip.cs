@@ -1,4 +1,4 @@
-using SylaNix.Services.VxSdk.Types.Primitives;
+using static SylaNix.Services.VxSdk.Types.Primitives;
 using CPPCli;
 using System;
 
@@ -17,7 +17,7 @@ namespace SylaNix.Services.VxSdk.Types
 		/// </summary>
 		public DateTime StartTime => ClipCoversRequestedTime ? _requestedStart : _clip.StartTime;
 		public DateTime EndTime => ClipCoversRequestedTime ? _requestedEnd : _clip.EndTime;
-		public RecordingTypes Event => _clip.EventType;
+		public RecordingTypes Event => (RecordingTypes)_clip.EventType;
 
 		public VxClip(Clip clip, DateTime requestedStart, DateTime requestedEnd)
 		{

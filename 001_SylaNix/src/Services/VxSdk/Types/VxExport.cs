@@ -1,4 +1,4 @@
-using SylaNix.Services.VxSdk.Types.Primitives;
+using static SylaNix.Services.VxSdk.Types.Primitives;
 using CPPCli;
 using System;
 
@@ -15,7 +15,7 @@ namespace SylaNix.Services.VxSdk.Types
 		public string DownloadUri => _export.DataUri;
 		public int FileSizeKb => _export.FileSizeKb;
 		public string Name => _export.Name;
-		public ExportStates Status => _export.Status;
+		public ExportStates Status => (ExportStates)_export.Status;
 		public string Id => _export.Id;
 
 		public VxExport(Export export)

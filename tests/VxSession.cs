@@ -1,0 +1,39 @@
+using System;
+using System.Reflection;
+using CPPCli;
+using SylaNix.Services.VxSdk;
+using SylaNix.Services.VxSdk.Types;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Sessions begin behind the licence check: a Vx system stand-in is handed to the service as the
+/// logged-in session that a successful Login would have left.
+/// </summary>
+internal static class VxSession
+{
+    public static VXSystem NewSystem()
+    {
+        return new VXSystem("localhost", 443, true, Const.VxSdkKey)
+        {
+            Currentuser = new User { Id = "user-1", FirstName = "Ada", LastName = "Lovelace", Name = "ada", Email = "ada@example.test" }
+        };
+    }
+
+    public static IVxSdkSvc LoggedIn(IVxSdkSvc svc, VXSystem system, VxInfo info)
+    {
+        svc.GetType().GetField("_system", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(svc, system);
+        svc.GetType().GetProperty(nameof(IVxSdkSvc.VxInfo)).SetValue(svc, info);
+        return svc;
+    }
+
+    public static DataSource AddCamera(VXSystem system, string id, string recording = null)
+    {
+        var camera = new DataSource { Id = id, Name = "Camera " + id, State = DataSource.States.Online, Recording = recording };
+        system.DataSources.Add(camera);
+        return camera;
+    }
+
+    public static DateTime At(int hour, int minute = 0) => new DateTime(2026, 12, 1, hour, minute, 0, DateTimeKind.Utc);
+}
