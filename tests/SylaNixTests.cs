@@ -1,15 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Threading.Tasks;
 using CommonServiceLocator;
 using CPPCli;
-using Prism.Modularity;
-using Prism.Unity;
-using SylaNix;
 using SylaNix.Services.Cache;
 using SylaNix.Services.Crypto;
 using SylaNix.Services.IdManager;
@@ -23,16 +17,11 @@ using static SylaNix.Services.VxSdk.Types.Primitives;
 
 public class SylaNixTests
 {
-    private class LibraryBootstrapper : UnityBootstrapper
-    {
-        protected override void ConfigureModuleCatalog() => ModuleCatalog.AddModule(new ModuleInfo(typeof(CommonModule)));
-    }
-
     private static readonly VxInfo Info = new VxInfo { Host = "localhost", Port = 443, Username = "ada", Password = "secret" };
 
     public SylaNixTests()
     {
-        new LibraryBootstrapper().Run(true);
+        new TelveRix.Bootstrapper().Run();
     }
 
     private static T Get<T>() => ServiceLocator.Current.GetInstance<T>();
@@ -289,32 +278,13 @@ public class SylaNixTests
     [Fact]
     public async Task RtspEndpointFollowsRedirectsOnLoopback()
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        Task responder = Task.Run(async () =>
-        {
-            foreach (string answer in new[] { $"RTSP/1.0 302 Moved\r\nCSeq: 1\r\nLocation: rtsp://127.0.0.1:{port}/real\r\n\r\n", "RTSP/1.0 200 OK\r\nCSeq: 1\r\n\r\n", "RTSP/1.0 404 Not Found\r\nCSeq: 1\r\n\r\n" })
-            {
-                using (TcpClient client = await listener.AcceptTcpClientAsync())
-                {
-                    var reader = new StreamReader(client.GetStream());
-                    while ((await reader.ReadLineAsync()).Length > 0)
-                    {
-                    }
-
-                    byte[] bytes = Encoding.ASCII.GetBytes(answer);
-                    await client.GetStream().WriteAsync(bytes, 0, bytes.Length);
-                }
-            }
-        });
+        int port = VxSession.RtspResponder(p => new[] { $"RTSP/1.0 302 Moved\r\nCSeq: 1\r\nLocation: rtsp://127.0.0.1:{p}/real\r\n\r\n", "RTSP/1.0 200 OK\r\nCSeq: 1\r\n\r\n", "RTSP/1.0 404 Not Found\r\nCSeq: 1\r\n\r\n" }, out Task responder);
         var rtsp = Get<IRtspSvc>();
         var given = new Uri($"rtsp://127.0.0.1:{port}/live");
 
         Assert.Equal($"rtsp://127.0.0.1:{port}/real", (await rtsp.GetRealRtspEndpoint(given)).AbsoluteUri);
         Assert.Equal(given, await rtsp.GetRealRtspEndpoint(given));
         await responder;
-        listener.Stop();
         Assert.Equal(given, await rtsp.GetRealRtspEndpoint(given));
     }
 }

@@ -1,4 +1,9 @@
 using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using System.Reflection;
 using CPPCli;
 using SylaNix.Services.VxSdk;
@@ -36,4 +41,34 @@ internal static class VxSession
     }
 
     public static DateTime At(int hour, int minute = 0) => new DateTime(2026, 12, 1, hour, minute, 0, DateTimeKind.Utc);
+
+    /// <summary>
+    /// A small RTSP responder on loopback: gives each connection the next answer, made from the
+    /// port it listens on, then stops listening.
+    /// </summary>
+    public static int RtspResponder(Func<int, string[]> answers, out Task done)
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        done = Task.Run(async () =>
+        {
+            foreach (string answer in answers(port))
+            {
+                using (TcpClient client = await listener.AcceptTcpClientAsync())
+                {
+                    var reader = new StreamReader(client.GetStream());
+                    while ((await reader.ReadLineAsync()).Length > 0)
+                    {
+                    }
+
+                    byte[] bytes = Encoding.ASCII.GetBytes(answer);
+                    await client.GetStream().WriteAsync(bytes, 0, bytes.Length);
+                }
+            }
+
+            listener.Stop();
+        });
+        return port;
+    }
 }

@@ -13,7 +13,7 @@ namespace SylaNix.Extensions {
         /// Blocks the caller until the task finishes; running on the thread pool avoids resuming on
         /// a captured UI context.
         /// </summary>
-        public static void RunSync(Func<Task> func) {
+        public static void RunSync(this Func<Task> func) {
             Task.Run(async () => {
                 await func();
             }).Wait();

@@ -5,6 +5,7 @@ namespace TelveRix.Services.WebServer
     using System.Threading.Tasks;
     using SylaNix.Types;
     using TelveRix.Services.WebServer.Types;
+    using Const = TelveRix.Services.WebServer.Types.Const;
     using Microsoft.Owin.Hosting;
     using NLog;
 

@@ -7,8 +7,7 @@ using System.Threading.Tasks;
 using System.Web.Http;
 using SylaNix.Extensions;
 using SylaNix.Types;
-using SylaNix.Services.VxSdk.Types.Primitives;
-using TelveRix.Options;
+using static SylaNix.Services.VxSdk.Types.Primitives;
 using TelveRix.Services.Exporter;
 using TelveRix.Services.WebServer.Types;
 using NLog;
@@ -155,7 +154,7 @@ namespace TelveRix.Services.WebServer.Controllers
                 return response;
             }
 
-            if (vxExport.Status != ExportStates.Completed)
+            if (vxExport.Status != ExportStates.Successful)
             {
                 Log.Debug($"::DownloadVideoFiles Export was not successful: {vxExport.Status}");
 

@@ -1,0 +1,11 @@
+using System.Threading.Tasks;
+
+namespace TelveRix.Services.Manager
+{
+    public interface IManagerSvc
+    {
+        bool IsStarted { get; }
+        Task Start();
+        Task Stop();
+    }
+}

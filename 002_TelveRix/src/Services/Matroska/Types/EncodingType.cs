@@ -1,0 +1,9 @@
+namespace TelveRix.Services.Matroska.Types
+{
+    public enum EncodingType
+    {
+        Unknown,
+        H264,
+        H265
+    }
+}

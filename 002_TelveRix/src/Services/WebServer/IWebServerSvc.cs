@@ -1,0 +1,11 @@
+using System.Threading.Tasks;
+
+namespace TelveRix.Services.WebServer
+{
+    public interface IWebServerSvc
+    {
+        bool IsStarted { get; }
+        Task Start();
+        Task Stop();
+    }
+}
