@@ -131,8 +131,7 @@ public class TelveRixTests : IDisposable
         await _manager.Stop();
 
         await Assert.ThrowsAsync<HttpRequestException>(() => Send("cameras"));
-        string idFile = Directory.GetFiles(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "id-manager.json", SearchOption.AllDirectories)
-            .OrderBy(File.GetLastWriteTimeUtc).Last();
+        string idFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Dranetia\ZalriRen", "id-manager.json");
         Assert.Contains(camera, File.ReadAllText(idFile));
     }
 
