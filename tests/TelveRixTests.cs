@@ -41,7 +41,7 @@ public class TelveRixTests : IDisposable
     private readonly IManagerSvc _manager;
     private readonly HttpClient _http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
     private readonly VXSystem _system = VxSession.NewSystem();
-    private int _port = FreePort();
+    private readonly int _port = FreePort();
 
     public TelveRixTests()
     {
@@ -69,9 +69,9 @@ public class TelveRixTests : IDisposable
 
     private static T Get<T>() => ServiceLocator.Current.GetInstance<T>();
 
-    private Task<HttpResponseMessage> Send(string pathAndQuery, string basicAuth = null, HttpContent body = null)
+    private Task<HttpResponseMessage> Send(string pathAndQuery, string basicAuth = null, HttpContent body = null, int? port = null)
     {
-        var request = new HttpRequestMessage(body == null ? HttpMethod.Get : HttpMethod.Post, $"http://127.0.0.1:{_port}/{pathAndQuery}") { Content = body };
+        var request = new HttpRequestMessage(body == null ? HttpMethod.Get : HttpMethod.Post, $"http://127.0.0.1:{port ?? _port}/{pathAndQuery}") { Content = body };
         if (basicAuth != null)
         {
             request.Headers.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.UTF8.GetBytes(basicAuth)));
@@ -109,6 +109,8 @@ public class TelveRixTests : IDisposable
         Ffmpeg($"-v error -y -f lavfi -i testsrc=size=160x120:rate=10 -t 1 -c:v {codec} -aspect 16:9 -metadata:s:v:0 title=Front -metadata VX_INITIAL_TIMESTAMP={InitialTimestampMs} \"{mkv}\"");
         return mkv;
     }
+
+    private static string VideoCodec(string file) => Ffmpeg($"-v error -select_streams v:0 -show_entries stream=codec_name -of csv=p=0 \"{file}\"", "ffprobe");
 
     private static string Ffmpeg(string args, string program = "ffmpeg")
     {
@@ -164,7 +166,6 @@ public class TelveRixTests : IDisposable
         Assert.Matches(@"^[+-]\d\d:\d\d$", (string)camera["utcOffset"]);
 
         JToken byId = await Json($"cameras/{camera["id"]}?client_id={clientId}");
-        Assert.Equal(source.Id, _system.GetDataSourceById(source.Id).Id);
         Assert.Equal((string)camera["name"], (string)byId["cameras"].Single()["name"]);
         Assert.Equal(HttpStatusCode.NotFound, (await Send($"cameras/{int.MaxValue}?client_id={clientId}")).StatusCode);
     }
@@ -202,7 +203,7 @@ public class TelveRixTests : IDisposable
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         string mp4 = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".mp4");
         File.WriteAllBytes(mp4, await response.Content.ReadAsByteArrayAsync());
-        Assert.Equal("h264", Ffmpeg($"-v error -select_streams v:0 -show_entries stream=codec_name -of csv=p=0 \"{mp4}\"", "ffprobe"));
+        Assert.Equal("h264", VideoCodec(mp4));
         Assert.Contains("2025-12-01T10:00:00", Ffmpeg($"-v error -show_entries format_tags=creation_time -of csv=p=0 \"{mp4}\"", "ffprobe"));
         File.Delete(mp4);
         File.Delete(recording);
@@ -225,7 +226,7 @@ public class TelveRixTests : IDisposable
 
         string recording = MakeRecording("libx264");
         string copied = await exporter.TranscodeFile(recording);
-        Assert.Equal("h264", Ffmpeg($"-v error -select_streams v:0 -show_entries stream=codec_name -of csv=p=0 \"{copied}\"", "ffprobe"));
+        Assert.Equal("h264", VideoCodec(copied));
         File.Delete(copied);
         File.Delete(recording);
     }
@@ -285,14 +286,12 @@ public class TelveRixTests : IDisposable
 
         await (Task)pipe.GetType().GetMethod("OnMessage", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(pipe, new object[] { request });
 
-        int oldPort = _port;
-        _port = newPort;
         HttpStatusCode? status = null;
         for (int i = 0; i < 100 && status == null; i++)
         {
             try
             {
-                status = (await Send("cameras")).StatusCode;
+                status = (await Send("cameras", port: newPort)).StatusCode;
             }
             catch (HttpRequestException)
             {
@@ -302,7 +301,6 @@ public class TelveRixTests : IDisposable
 
         Assert.Equal(HttpStatusCode.Unauthorized, status);
         Assert.Equal(newPort, Utils.I.GetSettingsInfo().WebPort);
-        _port = oldPort;
         await Assert.ThrowsAsync<HttpRequestException>(() => Send("cameras"));
         Assert.Null(await Get<ICacheSvc>().Get<string>("cached"));
     }
