@@ -78,6 +78,7 @@ public class SylaNixTests
 
         await cache.Clear();
         Assert.Null(await cache.Get<string>("k1"));
+        Assert.Null(await cache.Get<string>("k2"));
 
         await Assert.ThrowsAsync<ArgumentException>(() => cache.AddOrUpdate(" ", "v"));
         await Assert.ThrowsAsync<ArgumentException>(() => cache.AddOrUpdate<string>("k", null));
@@ -105,6 +106,12 @@ public class SylaNixTests
 
         Assert.Equal((a, first), (await ids.Get(first), await ids.Get(a)));
         Assert.Equal(b + 1, await ids.Add(Guid.NewGuid().ToString()));
+
+        string idFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Dranetia\ZalriRen", "id-manager.json");
+        File.WriteAllText(idFile, "{\"" + first + "\":" + a + ",");
+        await Assert.ThrowsAnyAsync<Newtonsoft.Json.JsonException>(() => ids.Load());
+        Assert.Equal(b + 2, await ids.Add(Guid.NewGuid().ToString()));
+        await ids.Save();
     }
 
     [Fact]

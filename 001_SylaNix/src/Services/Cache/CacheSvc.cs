@@ -1,6 +1,7 @@
 using NLog;
 
 using System;
+using System.Linq;
 using System.Runtime.Caching;
 using System.Threading.Tasks;
 
@@ -52,8 +53,11 @@ namespace SylaNix.Services.Cache
 
         public Task Clear()
         {
-            // Remove 100% from the cache
-            _cache.Trim(100);
+            // Remove 100% from the cache, not-removable entries included
+            foreach (string key in _cache.Select(entry => entry.Key).ToList())
+            {
+                _cache.Remove(key);
+            }
             return Task.CompletedTask;
         }
 

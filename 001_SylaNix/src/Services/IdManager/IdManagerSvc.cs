@@ -110,8 +110,10 @@ namespace SylaNix.Services.IdManager
                 }
                 catch (Exception ex)
                 {
-                    // Any read or parse failure is logged and loading continues with an empty map.
+                    // A read or parse failure is logged and thrown, so issued numbers are neither
+                    // reissued nor overwritten by the next Save.
                     Log.Error(ex, "Threw while loading id json file");
+                    throw;
                 }
                 _ids = _ids ?? new Dictionary<string, int>();
                 Log.Info("IdManagerSvc::Loaded");
@@ -130,9 +132,9 @@ namespace SylaNix.Services.IdManager
                 }
                 catch (Exception ex)
                 {
-                    // Errors are logged and swallowed, so callers cannot tell whether the write
-                    // happened.
+                    // Errors are logged and thrown, so callers can tell that the write failed.
                     Log.Error(ex, "Threw while saving id json file");
+                    throw;
                 }
             }
 

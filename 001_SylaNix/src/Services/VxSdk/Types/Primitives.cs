@@ -47,10 +47,9 @@ namespace SylaNix.Services.VxSdk.Types
                     Stop = stop.FromRfc3339();
                 }
 
-                if (limit.IsValid() == true && int.TryParse(limit, out int count))
+                if (limit.IsValid() == true && int.TryParse(limit, out int count) && count >= 0)
                 {
-                    // Capped at 500. A negative count wraps when cast, for example -1 becomes
-                    // 65535.
+                    // Capped at 500. A negative count is invalid and keeps the default.
                     Limit = (ushort)Math.Min(MaxResults, count);
                 }
             }
