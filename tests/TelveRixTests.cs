@@ -10,6 +10,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Threading.Tasks;
 using CommonServiceLocator;
 using CPPCli;
@@ -26,6 +27,7 @@ using TelveRix.Services.Manager;
 using TelveRix.Services.Matroska;
 using TelveRix.Services.Matroska.Types;
 using TelveRix.Services.PipeServer;
+using TelveRix.Services.PipeServer.Types;
 using Xunit;
 using Const = SylaNix.Services.VxSdk.Types.Const;
 
@@ -68,6 +70,31 @@ public class TelveRixTests : IDisposable
     }
 
     private static T Get<T>() => ServiceLocator.Current.GetInstance<T>();
+
+    /// <summary>
+    /// Runs at once what an async void handler posts and keeps what it throws, which in the service
+    /// would be unhandled; completes when the handler does.
+    /// </summary>
+    private class HandlerContext : SynchronizationContext
+    {
+        private Exception _thrown;
+
+        public readonly TaskCompletionSource<Exception> Done = new TaskCompletionSource<Exception>();
+
+        public override void Post(SendOrPostCallback d, object state)
+        {
+            try
+            {
+                d(state);
+            }
+            catch (Exception e)
+            {
+                _thrown = e;
+            }
+        }
+
+        public override void OperationCompleted() => Done.TrySetResult(_thrown);
+    }
 
     private Task<HttpResponseMessage> Send(string pathAndQuery, string basicAuth = null, HttpContent body = null, int? port = null)
     {
@@ -283,26 +310,47 @@ public class TelveRixTests : IDisposable
         await Get<ICacheSvc>().AddOrUpdate("cached", "value");
         var pipe = Get<IPipeServerSvc>();
         var request = new SetSettingsInfoRequest { SettingsInfo = new SettingsInfo { VxHost = "vx.example.test", VxPort = 443, WebPort = (ushort)newPort } };
+        Task Change() => (Task)pipe.GetType().GetMethod("OnMessage", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(pipe, new object[] { request });
 
-        await (Task)pipe.GetType().GetMethod("OnMessage", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(pipe, new object[] { request });
-
-        HttpStatusCode? status = null;
-        for (int i = 0; i < 100 && status == null; i++)
+        async Task<HttpStatusCode?> Answer(int port)
         {
-            try
+            for (int i = 0; i < 100; i++)
             {
-                status = (await Send("cameras", port: newPort)).StatusCode;
+                try
+                {
+                    return (await Send("cameras", port: port)).StatusCode;
+                }
+                catch (HttpRequestException)
+                {
+                    await Task.Delay(50);
+                }
             }
-            catch (HttpRequestException)
-            {
-                await Task.Delay(50);
-            }
+
+            return null;
         }
 
-        Assert.Equal(HttpStatusCode.Unauthorized, status);
+        await Change();
+
+        Assert.Equal(HttpStatusCode.Unauthorized, await Answer(newPort));
         Assert.Equal(newPort, Utils.I.GetSettingsInfo().WebPort);
         await Assert.ThrowsAsync<HttpRequestException>(() => Send("cameras"));
         Assert.Null(await Get<ICacheSvc>().Get<string>("cached"));
+
+        // A port in use fails the restart; the handler must not let that escape, which would end
+        // the service. The next change starts the server.
+        var busy = new TcpListener(IPAddress.Any, FreePort());
+        busy.Start();
+        request.SettingsInfo.WebPort = (ushort)((IPEndPoint)busy.LocalEndpoint).Port;
+        Utils.I.SetSettingsInfo(request.SettingsInfo);
+        var handler = new HandlerContext();
+        SynchronizationContext outer = SynchronizationContext.Current;
+        SynchronizationContext.SetSynchronizationContext(handler);
+        ((EventHandler<EventArgs>)pipe.GetType().GetField("OnSet", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pipe))(pipe, new SetSettingsEventArgs());
+        SynchronizationContext.SetSynchronizationContext(outer);
+        Assert.Null(await handler.Done.Task);
+        busy.Stop();
+        await Change();
+        Assert.Equal(HttpStatusCode.Unauthorized, await Answer(request.SettingsInfo.WebPort));
     }
 
     [Fact]
@@ -316,6 +364,10 @@ public class TelveRixTests : IDisposable
         Assert.Equal((TrackType.Video, EncodingType.H264, "Front", 16, 9), (video.TrackType, video.EncodingType, video.Name, video.Width, video.Height));
         Assert.Equal(DateTimeOffset.FromUnixTimeMilliseconds(long.Parse(InitialTimestampMs)).UtcDateTime, metadata.InitialTimestamp);
         Assert.Null(await Get<IMatroskaSvc>().Parse(recording + ".missing"));
+        Ffmpeg($"+i \"{recording}\"", "chattr");
+        MkvMetadata readOnly = await Get<IMatroskaSvc>().Parse(recording);
+        Ffmpeg($"-i \"{recording}\"", "chattr");
+        Assert.NotNull(readOnly);
         File.Delete(recording);
     }
 }

@@ -69,9 +69,16 @@ namespace TelveRix.Services.Manager
             // is restarted before the cache is cleared.
             if (e is SetSettingsEventArgs)
             {
-                await _webServer.Stop();
-                await _webServer.Start();
-                await _cache.Clear();
+                try
+                {
+                    await _webServer.Stop();
+                    await _webServer.Start();
+                    await _cache.Clear();
+                }
+                catch (Exception ex)
+                {
+                    Log.Error(ex, "Threw while applying the new settings");
+                }
             }
         }
     }

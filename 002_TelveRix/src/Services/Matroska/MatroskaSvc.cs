@@ -37,7 +37,7 @@ namespace TelveRix.Services.Matroska
             try
             {
                 using (var memoryStream = new MemoryStream())
-                using (var fileStream = new FileStream(path, FileMode.Open))
+                using (var fileStream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 using (var reader = new EbmlReader(fileStream))
                     if (reader.LocateElement(MkvElementDescriptorProvider.Segment))
                     {

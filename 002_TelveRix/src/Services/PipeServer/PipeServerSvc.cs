@@ -69,7 +69,7 @@ namespace TelveRix.Services.PipeServer
                         var serverTask = _pipe.WaitForConnectionAsync();
                         var cancelTask = Task.Run(async () =>
                         {
-                            while (_threadStop == false)
+                            while (_threadStop == false && serverTask.IsCompleted == false)
                             {
                                 await Task.Delay(20);
                             }

@@ -58,6 +58,7 @@ namespace TelveRix.Services.WebServer
             catch (Exception e)
             {
                 Log.Error(e, "Threw while starting");
+                throw;
             }
 
             Log.Info($"{nameof(WebServerSvc)}::Started");

@@ -16,7 +16,7 @@ namespace TelveRix.Services.Matroska.Types
         private const string ElemCodecId = "CodecID";
         private const string ElemName = "Name";
 
-        private const string H264CodecId = "V_MPEG4";
+        private const string H264CodecId = "V_MPEG4/ISO/AVC";
         private const string H265CodecId = "V_MPEGH";
 
         private XElement _root;
