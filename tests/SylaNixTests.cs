@@ -107,8 +107,7 @@ public class SylaNixTests
         Assert.Equal((a, first), (await ids.Get(first), await ids.Get(a)));
         Assert.Equal(b + 1, await ids.Add(Guid.NewGuid().ToString()));
 
-        string idFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Dranetia\ZalriRen", "id-manager.json");
-        File.WriteAllText(idFile, "{\"" + first + "\":" + a + ",");
+        File.WriteAllText(VxSession.IdFile, "{\"" + first + "\":" + a + ",");
         await Assert.ThrowsAnyAsync<Newtonsoft.Json.JsonException>(() => ids.Load());
         Assert.Equal(b + 2, await ids.Add(Guid.NewGuid().ToString()));
         await ids.Save();

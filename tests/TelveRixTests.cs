@@ -160,8 +160,7 @@ public class TelveRixTests : IDisposable
         await _manager.Stop();
 
         await Assert.ThrowsAsync<HttpRequestException>(() => Send("cameras"));
-        string idFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Dranetia\ZalriRen", "id-manager.json");
-        Assert.Contains(camera, File.ReadAllText(idFile));
+        Assert.Contains(camera, File.ReadAllText(VxSession.IdFile));
     }
 
     [Fact]

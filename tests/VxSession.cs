@@ -18,6 +18,11 @@ using Xunit;
 /// </summary>
 internal static class VxSession
 {
+    /// <summary>
+    /// Where the program keeps the camera id map.
+    /// </summary>
+    public static readonly string IdFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Dranetia\ZalriRen", "id-manager.json");
+
     public static VXSystem NewSystem()
     {
         return new VXSystem("localhost", 443, true, Const.VxSdkKey)
