@@ -251,21 +251,21 @@ public class SylaNixTests
     {
         VXSystem system = VxSession.NewSystem();
         IVxSdkSvc vx = Session(system);
-        var newEvent = new NewEvent { SituationType = Const.RespondSituatationType, SourceDeviceId = "cam - rule" };
+        var newEvent = new NewEvent { SituationType = Const.RespondSituationType, SourceDeviceId = "cam - rule" };
 
         await vx.InjectEvent(newEvent);
         Assert.Empty(system.Events);
-        Assert.Null(await vx.GetSituationByType(Const.RespondSituatationType));
+        Assert.Null(await vx.GetSituationByType(Const.RespondSituationType));
 
-        await vx.AddSituation(new NewSituation { Name = Const.RespondSituatationName, Type = Const.RespondSituatationType });
-        Situation situation = await vx.GetSituationByType(Const.RespondSituatationType);
-        Assert.Equal(Const.RespondSituatationName, situation.Name);
+        await vx.AddSituation(new NewSituation { Name = Const.RespondSituationName, Type = Const.RespondSituationType });
+        Situation situation = await vx.GetSituationByType(Const.RespondSituationType);
+        Assert.Equal(Const.RespondSituationName, situation.Name);
 
         await vx.InjectEvent(newEvent);
         Assert.Same(newEvent, system.Events.Single());
 
         await vx.DeleteSituation(situation);
-        Assert.Null(await vx.GetSituationByType(Const.RespondSituatationType));
+        Assert.Null(await vx.GetSituationByType(Const.RespondSituationType));
     }
 
     [Fact]

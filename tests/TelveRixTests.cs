@@ -174,7 +174,7 @@ public class TelveRixTests : IDisposable
         string clientId = await Login();
 
         Assert.Equal(HttpStatusCode.OK, (await Send("cameras?client_id=" + clientId)).StatusCode);
-        Assert.Equal(Const.RespondSituatationName, _system.GetSituationByType(Const.RespondSituatationType).Name);
+        Assert.Equal(Const.RespondSituationName, _system.GetSituationByType(Const.RespondSituationType).Name);
         Assert.Equal(HttpStatusCode.Unauthorized, (await Send("cameras")).StatusCode);
         Assert.Equal(HttpStatusCode.Unauthorized, (await Send("cameras?client_id=" + Guid.NewGuid())).StatusCode);
     }
@@ -283,7 +283,7 @@ public class TelveRixTests : IDisposable
         Assert.Equal(HttpStatusCode.OK, (await Send("respondalerts?client_id=" + clientId, body: alert)).StatusCode);
 
         NewEvent injected = _system.Events.Single();
-        Assert.Equal((Const.RespondSituatationType, "Gate - Loiter"), (injected.SituationType, injected.SourceDeviceId));
+        Assert.Equal((Const.RespondSituationType, "Gate - Loiter"), (injected.SituationType, injected.SourceDeviceId));
         Assert.Equal("_data", injected.Properties.Single().Key);
         Assert.Equal(JObject.Parse("{\"CameraName\":\"Gate\",\"RuleName\":\"Loiter\",\"VideoUrl\":\"http://v/1\"}"), JObject.Parse(injected.Properties.Single().Value));
     }

@@ -13,7 +13,7 @@ namespace SylaNix.Services.VxSdk.Types
         /// Situation type and display name shared by code that finds or creates the respond
         /// situation.
         /// </summary>
-        public const string RespondSituatationType = "external/ZalriRen/Respond";
-        public const string RespondSituatationName = "ZalriRen Respond";
+        public const string RespondSituationType = "external/ZalriRen/Respond";
+        public const string RespondSituationName = "ZalriRen Respond";
     }
 }
