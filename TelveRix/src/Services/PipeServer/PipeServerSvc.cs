@@ -60,7 +60,7 @@ namespace TelveRix.Services.PipeServer
                 try
                 {
                     using (_pipe = new NamedPipeServerStream(
-                        "ZalriRenMiddlewarePipe",
+                        Const.PipeName,
                         PipeDirection.InOut,
                         1,
                         PipeTransmissionMode.Message)

@@ -43,7 +43,7 @@ namespace SylaNix.Services.VxSdk.Types
 			// Only the primary, non-multicast interface is used. With none, no RTSP lookup runs
 			// and the result is null.
 			DataInterface rval = _dataSource.DataInterfaces.FirstOrDefault(
-				di => di.DataEncodingId == "primary" && !di.SupportsMulticast);
+				di => di.DataEncodingId == Const.PrimaryDataEncodingId && !di.SupportsMulticast);
 			if (rval != null)
 			{
 				ep = new Uri(rval.DataEndpoint);
@@ -61,7 +61,7 @@ namespace SylaNix.Services.VxSdk.Types
 
 			string start = options.Start.ToRfc3339();
 			string stop = options.Stop.ToRfc3339();
-			Func<Clip, bool> predicate = c => c.DataInterfaces.Any(di => di.DataEncodingId == "primary");
+			Func<Clip, bool> predicate = c => c.DataInterfaces.Any(di => di.DataEncodingId == Const.PrimaryDataEncodingId);
 
 			IEnumerable<Clip> rval = await Task.Run(
 				() => _dataSource.GetClipsByTimeRange(start, stop));

@@ -12,6 +12,7 @@ namespace TelveRix.Services.WebServer.Controllers
     using Microsoft.Owin.Security;
     using NLog;
     using static TelveRix.Services.WebServer.Types.Const;
+    using CacheConst = SylaNix.Services.Cache.Types.Const;
 
     /// <summary>
     /// Provides common functionality for all of our controllers.
@@ -58,7 +59,7 @@ namespace TelveRix.Services.WebServer.Controllers
         /// <returns></returns>
         protected async Task<IVxSdkSvc> GetRespondVxSdk()
         {
-            return await _cache.Get<IVxSdkSvc>("RespondVxSdkCacheKey");
+            return await _cache.Get<IVxSdkSvc>(CacheConst.RespondVxSdkCacheKey);
         }
 
         /// <summary>

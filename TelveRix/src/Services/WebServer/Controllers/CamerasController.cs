@@ -10,6 +10,7 @@ using SylaNix.Types;
 using static SylaNix.Services.VxSdk.Types.Primitives;
 using TelveRix.Services.Exporter;
 using TelveRix.Services.WebServer.Types;
+using Const = TelveRix.Services.WebServer.Types.Const;
 using NLog;
 using StringExtensions = SylaNix.Extensions.StringExtensions;
 using TelveRix.Extensions;
@@ -79,9 +80,9 @@ namespace TelveRix.Services.WebServer.Controllers
                 return NotFound();
             }
 
-            var start = GetQueryParameter("start");
-            var stop = GetQueryParameter("stop");
-            var limit = GetQueryParameter("limit");
+            var start = GetQueryParameter(Const.QueryStart);
+            var stop = GetQueryParameter(Const.QueryStop);
+            var limit = GetQueryParameter(Const.QueryLimit);
             var options = new ClipOptions(start, stop, limit, false);
 
             if (!options.IsValid)
@@ -126,8 +127,8 @@ namespace TelveRix.Services.WebServer.Controllers
                 return response;
             }
 
-            var start = GetQueryParameter("start");
-            var stop = GetQueryParameter("stop");
+            var start = GetQueryParameter(Const.QueryStart);
+            var stop = GetQueryParameter(Const.QueryStop);
 
             if (StringExtensions.IsValid(start) == false || StringExtensions.IsValid(stop) == false)
             {
@@ -196,7 +197,7 @@ namespace TelveRix.Services.WebServer.Controllers
                 }
 
                 // find the export file in the content
-                exportFile = await _exporter.SearchDirForFile(unzipDir, "mkv");
+                exportFile = await _exporter.SearchDirForFile(unzipDir, Const.ExportExt);
 
                 if (StringExtensions.IsValid(exportFile) == false)
                 {
@@ -233,7 +234,7 @@ namespace TelveRix.Services.WebServer.Controllers
                 response.Content = new StreamContent(
                     new DeletingFileStream(zalriRenFile, System.IO.FileMode.Open),
                     StreamBufferSize);
-                response.Content.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
+                response.Content.Headers.ContentType = new MediaTypeHeaderValue(Const.HeaderValueOctetStream);
 
                 return response;
             }

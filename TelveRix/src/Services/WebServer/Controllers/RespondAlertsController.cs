@@ -73,7 +73,7 @@ namespace TelveRix.Services.WebServer.Controllers
                     keyValuePairs.Add(kp);
                 }
                 CPPCli.NewEvent bcEvent = new CPPCli.NewEvent();
-                bcEvent.SituationType = "external/ZalriRen/Respond";
+                bcEvent.SituationType = Const.RespondSituationType;
                 bcEvent.SourceDeviceId = camera + " - " + rule;
                 bcEvent.Properties = keyValuePairs;
                 bcEvent.Time = DateTime.UtcNow;

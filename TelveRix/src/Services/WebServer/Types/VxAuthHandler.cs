@@ -12,6 +12,8 @@ using SylaNix.Types;
 using Microsoft.Owin.Security;
 using Microsoft.Owin.Security.Infrastructure;
 using NLog;
+using CacheConst = SylaNix.Services.Cache.Types.Const;
+using VxConst = SylaNix.Services.VxSdk.Types.Const;
 
 namespace TelveRix.Services.WebServer.Types
 {
@@ -135,7 +137,7 @@ namespace TelveRix.Services.WebServer.Types
         {
             try
             {
-                if (vxSdk.GetSituationByType("external/ZalriRen/Respond").RunSync() == null)
+                if (vxSdk.GetSituationByType(VxConst.RespondSituationType).RunSync() == null)
                 {
                     Log.Info("Adding Respond situation");
 
@@ -154,10 +156,10 @@ namespace TelveRix.Services.WebServer.Types
                         AutoAcknowledge = 0,
                         ShouldExpandBanner = false,
                         ShouldLog = true,
-                        Name = "ZalriRen Respond",
+                        Name = VxConst.RespondSituationName,
                         ShouldNotify = true,
                         Severity = 5,
-                        Type = "external/ZalriRen/Respond",
+                        Type = VxConst.RespondSituationType,
                         SnoozeIntervals = snoozeIntervals
                     };
                     vxSdk.AddSituation(situation).RunSync();
@@ -238,7 +240,7 @@ namespace TelveRix.Services.WebServer.Types
                                         _cache.AddOrUpdate(user.Id, vx).RunSync();
 
                                         _cache.AddOrUpdate(vxInfo.GetHashCode().ToString(), vx).RunSync();
-                                        _cache.AddOrUpdateNoExpiration("RespondVxSdkCacheKey", vx ).RunSync();
+                                        _cache.AddOrUpdateNoExpiration(CacheConst.RespondVxSdkCacheKey, vx ).RunSync();
 
                                         clientId = guid;
                                     }
