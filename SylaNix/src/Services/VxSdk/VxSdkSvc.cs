@@ -294,19 +294,17 @@ namespace SylaNix.Services.VxSdk
 
                 var newExport = new NewExport
                 {
-                    Format = global::CPPCli.Export.Formats.Mp4,
+                    Format = Export.Formats.Mp4,
                     Name = $"ZalriRen {DateTime.Now}"
                 };
 
                 newExport.Clips.Add(clip);
 
-                var resultExport = await Task.Run(() => _system.CreateExport(newExport));
-
-                var vxExport = resultExport;
+                var vxExport = await Task.Run(() => _system.CreateExport(newExport));
 
                 // Polls every 250 ms with no timeout until the export leaves Pending or Exporting.
                 // A Failed export still produces a VxExport.
-                while (vxExport != null && (vxExport.Status == global::CPPCli.Export.States.Pending || vxExport.Status == global::CPPCli.Export.States.Exporting))
+                while (vxExport != null && (vxExport.Status == Export.States.Pending || vxExport.Status == Export.States.Exporting))
                 {
                     await Task.Delay(250);
 

@@ -6,7 +6,6 @@ using TelveRix.Services.WebServer;
 using NLog;
 using System;
 using System.Threading.Tasks;
-using ServiceLocator = CommonServiceLocator.ServiceLocator;
 
 namespace TelveRix.Services.Manager
 {
@@ -64,7 +63,6 @@ namespace TelveRix.Services.Manager
 
         private async void PipeServer_OnSet(object sender, EventArgs e)
         {
-            _ = ServiceLocator.Current;
             // Only settings changes are handled, and other event types are ignored. The web server
             // is restarted before the cache is cleared.
             if (e is SetSettingsEventArgs)

@@ -98,7 +98,7 @@ namespace SylaNix.Services.VxSdk.Types
 
 			// The limit applies after duplicates are removed, so up to Limit distinct clips are
 			// returned.
-			rval = rval.Take((int)options.Limit);
+			rval = rval.Take(options.Limit);
 
 			foreach (Clip clip in rval)
 			{

@@ -69,8 +69,7 @@ namespace TelveRix.Services.WebServer.Controllers
                 string newData = dataObject.ToString(Formatting.None);
                 if (eventPropertyPairs.Count > 0)
                 {
-                    KeyValuePair<string, string> kp = new KeyValuePair<string, string>("_data", newData);
-                    keyValuePairs.Add(kp);
+                    keyValuePairs.Add(new KeyValuePair<string, string>("_data", newData));
                 }
                 CPPCli.NewEvent bcEvent = new CPPCli.NewEvent();
                 bcEvent.SituationType = Const.RespondSituationType;

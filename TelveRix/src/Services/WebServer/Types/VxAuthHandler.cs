@@ -205,7 +205,7 @@ namespace TelveRix.Services.WebServer.Types
                                 vxInfo = new VxInfo
                                 {
                                     Host = settings.VxHost,
-                                    Port = (uint)settings.VxPort,
+                                    Port = settings.VxPort,
                                     Username = id,
                                     Password = pw
                                 };
