@@ -27,7 +27,7 @@ namespace TelveRix.Services.Matroska
                 "SeekHead"
             };
 
-        private static readonly MkvElementDescriptorProvider DescriptionProvider
+        private static readonly MkvElementDescriptorProvider DescriptorProvider
             = new MkvElementDescriptorProvider();
 
         public Task<MkvMetadata> Parse(string path)
@@ -71,7 +71,7 @@ namespace TelveRix.Services.Matroska
                 while (ebmlReader.ReadNext())
                 {
                     string descriptorName;
-                    var desc = DescriptionProvider.GetElementDescriptor(ebmlReader.ElementId);
+                    var desc = DescriptorProvider.GetElementDescriptor(ebmlReader.ElementId);
 
                     if (desc == null) // Can hit when file was saved while parsing
                     {

@@ -42,11 +42,11 @@ namespace SylaNix.Services.VxSdk.Types
 			var rtsp = ServiceLocator.Current.GetInstance<IRtspSvc>();
 			// Only the primary, non-multicast interface is used. With none, no RTSP lookup runs
 			// and the result is null.
-			DataInterface rval = _dataSource.DataInterfaces.FirstOrDefault(
+			DataInterface primary = _dataSource.DataInterfaces.FirstOrDefault(
 				di => di.DataEncodingId == Const.PrimaryDataEncodingId && !di.SupportsMulticast);
-			if (rval != null)
+			if (primary != null)
 			{
-				ep = new Uri(rval.DataEndpoint);
+				ep = new Uri(primary.DataEndpoint);
 				ep = await rtsp.GetRealRtspEndpoint(ep);
 			}
 			return ep;
@@ -63,13 +63,13 @@ namespace SylaNix.Services.VxSdk.Types
 			string stop = options.Stop.ToRfc3339();
 			Func<Clip, bool> predicate = c => c.DataInterfaces.Any(di => di.DataEncodingId == Const.PrimaryDataEncodingId);
 
-			IEnumerable<Clip> rval = await Task.Run(
+			IEnumerable<Clip> clips = await Task.Run(
 				() => _dataSource.GetClipsByTimeRange(start, stop));
 			// Clips are narrowed to primary-encoded ones only when at least one exists. Otherwise
 			// every clip returned is kept.
-			if (rval.Any(predicate))
+			if (clips.Any(predicate))
 			{
-				rval = rval.Where(predicate);
+				clips = clips.Where(predicate);
 			}
 
 			if (!options.Duplicates)
@@ -79,8 +79,8 @@ namespace SylaNix.Services.VxSdk.Types
 				// Break up into user-defined clips versus continuous video recorded
 				// clips so that we can determine continuous video timeframes that
 				// don't have user-defined clips as part of them.
-				IEnumerable<Clip> userClips = rval.Where(c => c.EventType == Clip.RecordingTypes.TimeDriven);
-				IEnumerable<Clip> allOther = rval.Except(userClips);
+				IEnumerable<Clip> userClips = clips.Where(c => c.EventType == Clip.RecordingTypes.TimeDriven);
+				IEnumerable<Clip> allOther = clips.Except(userClips);
 				foreach (Clip other in allOther)
 				{
 					// A clip is dropped only when a single TimeDriven clip spans it fully. Partial
@@ -93,14 +93,14 @@ namespace SylaNix.Services.VxSdk.Types
 					}
 				}
 
-				rval = rval.Except(remove);
+				clips = clips.Except(remove);
 			}
 
 			// The limit applies after duplicates are removed, so up to Limit distinct clips are
 			// returned.
-			rval = rval.Take(options.Limit);
+			clips = clips.Take(options.Limit);
 
-			foreach (Clip clip in rval)
+			foreach (Clip clip in clips)
 			{
 				ret.Add(new VxClip(clip, options.Start, options.Stop));
 			}

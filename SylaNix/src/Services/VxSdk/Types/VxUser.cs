@@ -24,9 +24,9 @@ namespace SylaNix.Services.VxSdk.Types
 			get
 			{
 				// Falls back to Name when the joined first and last name fails IsValid.
-				string rval = FirstName + " " + LastName;
-				rval = rval.IsValid() ? rval : Name;
-				return rval;
+				string fullName = FirstName + " " + LastName;
+				fullName = fullName.IsValid() ? fullName : Name;
+				return fullName;
 			}
 		}
 	}

@@ -56,8 +56,8 @@ namespace TelveRix.Services.Matroska.Types
             var tracks = new List<MkvTrack>();
             try
             {
-                var tes = _doc.Descendants(XName.Get(ElemTrackEntry));
-                var tracksList = tes.Select(te => new MkvTrack(te));
+                var trackEntries = _doc.Descendants(XName.Get(ElemTrackEntry));
+                var tracksList = trackEntries.Select(trackEntry => new MkvTrack(trackEntry));
                 tracks.AddRange(tracksList);
             }
             catch (Exception e)

@@ -43,10 +43,10 @@ namespace TelveRix.Services.WebServer.Controllers
 
             if (Request != null)
             {
-                var type = Request.GetOwinContext().Authentication.User.FindFirst(ClaimTypes.Sid);
-                if (type != null)
+                var sid = Request.GetOwinContext().Authentication.User.FindFirst(ClaimTypes.Sid);
+                if (sid != null)
                 {
-                    vxSdk = await _cache.Get<IVxSdkSvc>(type.Value);
+                    vxSdk = await _cache.Get<IVxSdkSvc>(sid.Value);
                 }
             }
 

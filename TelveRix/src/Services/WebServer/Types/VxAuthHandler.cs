@@ -112,11 +112,11 @@ namespace TelveRix.Services.WebServer.Types
         {
             bool allowed = false;
 
-            var user = Context.Authentication.User?.FindFirst(ClaimTypes.Sid);
-            if (user != null)
+            var sid = Context.Authentication.User?.FindFirst(ClaimTypes.Sid);
+            if (sid != null)
             {
-                var vxVxSdkSvc = await _cache.Get<IVxSdkSvc>(user.Value);
-                allowed = vxVxSdkSvc != null;
+                var vxSdk = await _cache.Get<IVxSdkSvc>(sid.Value);
+                allowed = vxSdk != null;
             }
 
             if( !allowed )
